@@ -32,27 +32,27 @@ namespace Linq.Kendo.Filters
             var linearyFilters =
                 ToLinearyFilters(filter.Filters).Where(el => !String.IsNullOrEmpty(el.Field) && el.Operator != "nf");
             var newFilters = new Dictionary<String, List<Filter>>();
-            foreach (var gridFilteri in linearyFilters)
+            foreach (var gridFilter in linearyFilters)
             {
                 // A failure on one entry is logged and only that entry is skipped, so the rest of
                 // the filter still applies.
                 try
                 {
-                    string castFieldName = CastFieldName(gridFilteri.Field);
+                    string castFieldName = CastFieldName(gridFilter.Field);
                     // The operator is parsed before the null check, so an unknown operator is
                     // logged even when the value is null.
-                    Operator castOperator = CastOperator(gridFilteri.Operator);
+                    Operator castOperator = CastOperator(gridFilter.Operator);
                     // An entry with no value adds no condition rather than matching null.
-                    if (gridFilteri.Value == null)
+                    if (gridFilter.Value == null)
                     {
                         continue;
                     }
-                    object castValue = CastValue(gridFilteri);
+                    object castValue = CastValue(gridFilter);
                     AddFilterToDictionary(newFilters, castFieldName, castOperator, castValue);
                 }
                 catch (Exception exc)
                 {
-                    logger.Error("При установке фильтра на поле {0} произошла ошибка {1}", gridFilteri.Field, exc.ToString());
+                    logger.Error("При установке фильтра на поле {0} произошла ошибка {1}", gridFilter.Field, exc.ToString());
                 }
             }
             result.Filters = newFilters;
